@@ -47,7 +47,7 @@ namespace FenviVik
             string fileName = "";
             try
             {
-                ms.Position = 1;
+                ms.Position = 0;
                 System.Drawing.Bitmap image = new System.Drawing.Bitmap(ms);
                 fileName = srcPath.Substring(srcPath.LastIndexOf("\\") + 1, srcPath.Length - srcPath.LastIndexOf("\\") - 4);
                
