@@ -29,8 +29,7 @@ namespace FenviVik
             strType = args[2];
             strCount = args[3];
 
-            string Handle_input = args[5];
-            Handle = new IntPtr(long.Parse(Handle_input));
+            Handle = new IntPtr(long.Parse(args[5]));
 
             int time;
             if (int.TryParse(args[4], out time))
@@ -89,11 +88,10 @@ namespace FenviVik
                 else
                 {
                     string strText = "DrFoneforAndroid" + e.filePath + "|" + e.IsSuccessed + "|" + strType + "|" + strCount;
-                    byte[] arrRecv = Encoding.Default.GetBytes(strText);
-                    int RecvLenth = arrRecv.Length;
+                    byte[] arrSend = Encoding.Default.GetBytes(strText);
                     COPYDATASTRUCT cdata;
-                    cdata.dwData = (IntPtr)Convert.ToInt16("12");
-                    cdata.cbMessage = RecvLenth + 1;
+                    cdata.dwData = (IntPtr)12;
+                    cdata.cbMessage = arrSend.Length + 1;
                     cdata.lpMessage = strText;
                     
                     SendMessage(Handle, WM_COPYDATA, 0, ref cdata);
@@ -103,7 +101,7 @@ namespace FenviVik
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(ex.StackTrace.ToString());
+                Trace.WriteLine(ex.StackTrace);
             }
             
 
