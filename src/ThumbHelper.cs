@@ -38,7 +38,7 @@ namespace FenviVik
                 return;
             }
 
-            ImportMediaThreadProc(srcPath, savePath); ;
+            ImportMediaThreadProc(srcPath, savePath);
          }
 
         private void CreateMediaItem(MemoryStream ms, string srcPath, string savePath)
@@ -99,9 +99,7 @@ namespace FenviVik
                 MediaPlayer player = new MediaPlayer();
                 player.Volume = 0.0; //静音
                 player.ScrubbingEnabled = true;
-                MediaPlayer mp = player;
-
-                mp.MediaFailed += new EventHandler<ExceptionEventArgs>(player_MediaFailed);
+                player.MediaFailed += new EventHandler<ExceptionEventArgs>(player_MediaFailed);
 
                 //File Exist, check
                 if (!System.IO.File.Exists(srcPath))
@@ -115,14 +113,14 @@ namespace FenviVik
 
                 try
                 {
-                    mp.Open(new Uri(srcPath));
+                    player.Open(new Uri(srcPath));
 
                     //跳转到1秒的位置，截取该位置视频图像
-                    mp.Position = TimeSpan.FromMilliseconds(1000);
+                    player.Position = TimeSpan.FromMilliseconds(1000);
                     Thread.Sleep(this.nTime);
 
                     //wait for NaturalDuration
-                    Duration d = mp.NaturalDuration;
+                    Duration d = player.NaturalDuration;
                     if (d.HasTimeSpan)
                     {
                         Trace.WriteLine("Has TimeSpan：" + d.TimeSpan.TotalMilliseconds.ToString() + "毫秒");
@@ -151,26 +149,20 @@ namespace FenviVik
                 DrawingVisual dVisual = new DrawingVisual();
                 using (DrawingContext ctx = dVisual.RenderOpen())
                 {
-                    ctx.DrawVideo(mp, new Rect(0, 0, 100, 100)); //thumbnail size
+                    ctx.DrawVideo(player, new Rect(0, 0, 100, 100)); //thumbnail size
                 }
                 targetBitmap.Render(dVisual);
                 BitmapFrame frame = BitmapFrame.Create(targetBitmap).GetCurrentValueAsFrozen() as BitmapFrame;
                 if (frame == null)
                 {
-                    mp.Close();
+                    player.Close();
                     return;
                 }
 
-                JpegBitmapEncoder Encoder = new JpegBitmapEncoder();
-                var imgFrame = frame as BitmapFrame;
-                if (imgFrame == null)
-                {
-                    mp.Close();
-                    return;
-                }
-                Encoder.Frames.Add(imgFrame);
+                JpegBitmapEncoder encoder = new JpegBitmapEncoder();
+                encoder.Frames.Add(frame);
                 MemoryStream stream = new MemoryStream();
-                Encoder.Save(stream);
+                encoder.Save(stream);
                 CreateMediaItem(stream, srcPath, savePath);
                 player.Close();
                 return;
@@ -191,10 +183,10 @@ namespace FenviVik
 
         private void ProgramExitMethod(Exception ex)
         {
-            Trace.WriteLine("发生了异常：" + ex.StackTrace.ToString());
+            Trace.WriteLine("发生了异常：" + ex.StackTrace);
             Trace.Flush();
             //退出
-            ProgramExitArgs arg = new ProgramExitArgs(ex.StackTrace.ToString());
+            ProgramExitArgs arg = new ProgramExitArgs(ex.StackTrace);
             ProgramExitHandle eventHandler = Interlocked.CompareExchange(ref programExitEvent, null, null);
             if (eventHandler != null)
                 eventHandler(arg);
