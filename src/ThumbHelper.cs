@@ -193,16 +193,16 @@ namespace FenviVik
         }
 
       
-       public  void CMDChangeFilesExection(string strFolder)
+       public  void CMDChangeFilesExection(string strPath)
         {
 
             try
             {
                 //修改文件格式为tmp 只是为了防止文件再次被读取
-                if (File.Exists(strFolder))
+                if (File.Exists(strPath))
                 {
-                    string strNewName = Path.ChangeExtension(strFolder, ".tmp");
-                    File.Move(strFolder, strNewName);
+                    string strNewName = Path.ChangeExtension(strPath, ".tmp");
+                    File.Move(strPath, strNewName);
                 }
 
             }
